@@ -10,6 +10,8 @@ using Il2CppScheduleOne.PlayerScripts;
 using MelonLoader;
 using UnityEngine;
 
+[assembly: MelonInfo(typeof(FishingMod.FishCore), "Fishing", "1.0.0", "Fishing")]
+
 namespace FishingMod;
 
 /// <summary>

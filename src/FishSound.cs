@@ -93,7 +93,7 @@ internal static class FishSound
 
 	/// <summary>Starts or stops the reel click, which is yours, so it's a 2D sound that follows
 	/// you and runs while you reel.</summary>
-	public static void Reel(Transform cam, bool on, float speed)
+	public static void Reel(Transform cam, bool on, float speed = 1f)
 	{
 		try
 		{

@@ -887,7 +887,7 @@ static class Rod
     {
         // One column per water, so the panel is as tall as the longer list.
         int shown = 0, coast = 0;
-        foreach (var f in Catch.Fish) { if (f.Where == Waters.Coastal) shown++; else coast++; }
+        foreach (var f in Catch.Fish) { if (f.Where == Waters.Bay) shown++; else coast++; }
         var rows = Mathf.Max(shown, coast);
 
         // The log panel height is an 86 header, 26 per row of the longer column, and a 50 footer.
