@@ -123,7 +123,8 @@ public sealed class Game
 
 	void Load()
 	{
-		if (Player.Local != null) Quit();
+		// Leaving first, so the mod sees the old save go.
+		if (Player.Local != null) { Quit(); Frame(); }
 		_save.SaveFolder = Path.Combine(Directory.GetCurrentDirectory(), "Saves", "SaveGame_1");
 		// Land on this side of the shore line (z = 0), the bay beyond it, and docks 100 m along.
 		var ground = new GameObject("Ground");

@@ -347,7 +347,7 @@ namespace Il2CppScheduleOne.Networking
 	public class Lobby
 	{
 		public static Lobby Instance { get; set; }
-		public bool IsInLobby, IsHost;
+		public bool IsInLobby, IsHost = true;
 		public ulong LobbyID;
 
 		public void JoinAsGuest(ulong owner)
@@ -357,7 +357,7 @@ namespace Il2CppScheduleOne.Networking
 			IsInLobby = true; IsHost = false;
 		}
 
-		public void LeaveLobby() { IsInLobby = false; LobbyID = 0; }
+		public void LeaveLobby() { IsInLobby = false; IsHost = true; LobbyID = 0; }
 	}
 }
 

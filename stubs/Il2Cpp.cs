@@ -42,8 +42,6 @@ namespace Il2CppInterop.Runtime.InteropTypes.Arrays
 	{
 		readonly T[] _items;
 		public Il2CppStructArray(T[] items) => _items = items;
-		public int Length => _items.Length;
-		public T this[int i] { get => _items[i]; set => _items[i] = value; }
 		public static implicit operator T[](Il2CppStructArray<T> a) => a._items;
 	}
 }

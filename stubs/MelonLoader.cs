@@ -12,13 +12,11 @@ namespace MelonLoader
 	{
 		public MelonInfoAttribute(Type type, string name, string version, string author)
 		{
-			SystemType = type; Name = name; Version = version; Author = author;
+			SystemType = type; Name = name;
 		}
 
 		public Type SystemType { get; }
 		public string Name { get; }
-		public string Version { get; }
-		public string Author { get; }
 	}
 
 	public abstract class MelonMod
@@ -46,7 +44,6 @@ namespace MelonLoader
 
 	public class MelonPreferences_Entry<T>
 	{
-		public string Identifier { get; internal set; }
 		public T Value { get; set; }
 	}
 
@@ -58,7 +55,7 @@ namespace MelonLoader
 		/// <summary>The value is the file's, where UserData/MelonPreferences.cfg sets it, else the default.</summary>
 		public MelonPreferences_Entry<T> CreateEntry<T>(string identifier, T default_value, string display_name = null, string description = null)
 		{
-			var entry = new MelonPreferences_Entry<T> { Identifier = identifier, Value = default_value };
+			var entry = new MelonPreferences_Entry<T> { Value = default_value };
 			var text = MelonPreferences.Read(Identifier, identifier);
 			if (text != null)
 				entry.Value = (T)Convert.ChangeType(text.Trim('"'), typeof(T), CultureInfo.InvariantCulture);

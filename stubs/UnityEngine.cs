@@ -37,7 +37,6 @@ namespace UnityEngine
 		public void Normalize() => this = normalized;
 		public static Vector3 operator +(Vector3 a, Vector3 b) => new(a.x + b.x, a.y + b.y, a.z + b.z);
 		public static Vector3 operator -(Vector3 a, Vector3 b) => new(a.x - b.x, a.y - b.y, a.z - b.z);
-		public static Vector3 operator -(Vector3 a) => new(-a.x, -a.y, -a.z);
 		public static Vector3 operator *(Vector3 a, float d) => new(a.x * d, a.y * d, a.z * d);
 		public static Vector3 operator *(float d, Vector3 a) => a * d;
 		public static Vector3 operator /(Vector3 a, float d) => new(a.x / d, a.y / d, a.z / d);
@@ -112,7 +111,6 @@ namespace UnityEngine
 		// Linear to sRGB, channel by channel, as Unity's Mathf.LinearToGammaSpace.
 		public Color gamma => new(G(r), G(g), G(b), a);
 		static float G(float c) => c <= 0.0031308f ? c * 12.92f : 1.055f * MathF.Pow(c, 1f / 2.4f) - 0.055f;
-		public override string ToString() => $"RGBA({r:0.000}, {g:0.000}, {b:0.000}, {a:0.000})";
 	}
 
 	public struct Rect
@@ -128,13 +126,13 @@ namespace UnityEngine
 		public Vector3 size => max - min;
 	}
 
-	public enum TextAnchor { UpperLeft, MiddleLeft, MiddleCenter, MiddleRight }
+	public enum TextAnchor { MiddleLeft, MiddleCenter, MiddleRight }
 
 	public enum HideFlags { None, DontUnloadUnusedAsset = 32 }
 
 	public enum KeyCode
 	{
-		None, Escape, LeftControl, RightControl, LeftShift, Space, Mouse0, Mouse1, Mouse2,
+		None, Escape, LeftControl, RightControl, Mouse0, Mouse1,
 		A, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
 	}
 

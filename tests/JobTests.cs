@@ -59,7 +59,7 @@ public class JobTests
 	public void Bite_ShowsAndGoesIfMissed_ReelingInEarly_StrikingANibble()
 	{
 		Fresh(5);
-		Run("give fi_rod", "hold fi_rod", "look 0 -0.5 8", "wait 0.2", "click");
+		Cast();
 		Assert.True(Until("BITE!  CLICK!") > 0);
 		Assert.True(Until("It took the bait and swam off.") > 0);
 		Run("click");
@@ -131,8 +131,10 @@ public class JobTests
 		Assert.Equal(8, Menu.Columns);
 		Assert.Equal("1 of 16 slots used. 2 fish worth $135.", Menu.SubtitleLabel.text);
 		Assert.Equal(Quaternion.Euler(72, 0, 0).x, Named("Lid").localRotation.x, 3);
-		Run("esc", "wait 0.4", "rhold 1.5");
+		// The game closing the menu itself puts the grid back.
+		Menu.CloseMenu();
 		Assert.Equal(4, Menu.Columns);
+		Run("wait 0.4", "rhold 1.5");
 		Assert.Equal(0f, Named("Lid").localRotation.x, 3);
 		Run("save", "quit", "load", "look 0 0.2 0", "key E");
 		Assert.Equal("Cod", Menu.OpenedOwner.ItemSlots[0].ItemInstance?.Name);
@@ -194,7 +196,7 @@ public class JobTests
 	public void Sounds_PlopBiteSplashReelAndSnap()
 	{
 		Fresh(5);
-		Run("give fi_rod", "hold fi_rod", "look 0 -0.5 8", "wait 0.2", "click");
+		Cast();
 		Assert.True(Until("(sound FI_Plop)") > 0);
 		Assert.True(Until("(sound FI_Bite)") > 0);
 		Assert.Contains("(sound FI_Splash)", Run("click"));
@@ -216,7 +218,8 @@ public class JobTests
 		Assert.False(Part("fi_seaperch", "Stripe").enabled);
 		Assert.Equal(0.6f, WoodKit.Catalog.Get("fi_seaperch").Template.transform.Find("Model").localScale.x, 3);
 		Assert.Equal("Boot", FishModels.Of(Catch.Get("fi_boot")).GetComponentsInChildren<Renderer>(true).Single().name);
-		Run("give fi_rod", "hold fi_rod", "look 0 -0.5 8", "wait 0.2", "click", "wait 0.5");
+		Cast();
+		Run("wait 0.5");
 		var line = Object.FindObjectsOfType<LineRenderer>().Single();
 		Assert.Equal(0f, Vector3.Distance(Named("Tip").position, line.GetPosition(0)), 3);
 	}
@@ -226,7 +229,9 @@ public class JobTests
 	{
 		Fresh();
 		PlaceCooler();
-		Run("give fi_cod", "key E", "deposit fi_cod 1", "give fi_rod", "hold fi_rod", "look 0 -0.5 8", "wait 0.2", "click", "wait 0.5");
+		Run("give fi_cod", "key E", "deposit fi_cod 1");
+		Cast();
+		Run("wait 0.5");
 		Assert.NotNull(Named("FI_RodView"));
 		var log = Run("quit");
 		Assert.DoesNotContain("ERROR", log);

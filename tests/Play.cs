@@ -92,6 +92,9 @@ static class Play
 		return Run("seed " + SeedFor(id, w), "key LeftControl O");
 	}
 
+	/// <summary>Takes a rod in hand and casts it 10 m out into the bay.</summary>
+	public static void Cast(string rod = "fi_rod") => Run("give " + rod, "hold " + rod, "look 0 -0.5 8", "wait 0.2", "click");
+
 	/// <summary>Places a cooler at the feet and looks at it.</summary>
 	public static void PlaceCooler()
 	{

@@ -51,7 +51,7 @@ public class RuleTests
 	{
 		Fresh(7);
 		Run(setup);
-		Run("give " + rod, "hold " + rod, "look 0 -0.5 8", "wait 0.2", "click");
+		Cast(rod);
 		Until("(sound FI_Plop)");
 		var t = Until("(sound FI_Bite)", 30);
 		FishCore.BiteTime.Value = 1;
