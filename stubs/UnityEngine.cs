@@ -249,7 +249,7 @@ namespace UnityEngine
 
 		internal override Object Copy(Transform parent)
 		{
-			var go = Clone(this, parent == null ? name + "(Clone)" : name);
+			var go = Clone(this, name + "(Clone)");
 			if (parent == null) { go.transform.localPosition = transform.position; go.transform.localRotation = transform.rotation; }
 			else go.transform.SetParent(parent, false);
 			return go;

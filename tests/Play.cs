@@ -51,7 +51,7 @@ static class Play
 		return Out.ToString();
 	}
 
-	/// <summary>A new save: empty pockets, $5,000, no saved data, standing on the shore.</summary>
+	/// <summary>A new save: empty pockets, $5,000, no saved data, standing on the shore, nothing on screen.</summary>
 	public static void Fresh(int seed = 1)
 	{
 		Run("quit", "host");
@@ -60,7 +60,8 @@ static class Play
 		foreach (var s in Pockets.hotbarSlots) s.ClearStoredInstance();
 		Money.cashBalance = 5000;
 		FishCore.Difficulty.Value = 1;
-		Run("seed " + seed, "load");
+		// Long enough for what the last save had on screen to go.
+		Run("seed " + seed, "load", "wait 4");
 	}
 
 	public static bool Shows(string text) => GUI.Drawn.Any(t => t.Contains(text));
