@@ -299,8 +299,9 @@ namespace WoodKit
 
 			// Holding right click about a second picks it up, when the mod allows it and it fits.
 			_pickUp = GameInput.GetButton(GameInput.ButtonCode.SecondaryClick) ? _pickUp + Time.deltaTime : 0;
+			if (_pickUp < 1f || !Kit.CanPickUp(p)) return;
 			var item = Registry.GetItem<ItemDefinition>(p.Spec.Id).GetDefaultInstance(1);
-			if (_pickUp < 1f || !Kit.CanPickUp(p) || !pockets.CanItemFitInInventory(item)) return;
+			if (!pockets.CanItemFitInInventory(item)) return;
 			_pickUp = 0;
 			Placement.Remove(p);
 			pockets.AddItemToInventory(item);
