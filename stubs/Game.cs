@@ -145,6 +145,21 @@ namespace Il2CppScheduleOne.ItemFramework
 
 		public void ChangeQuantity(int change, bool _internal = false) => SetQuantity(Quantity + change, _internal);
 
+		/// <summary>Puts up to n like the item into the slots, topping up its stacks first, then empty slots; returns how many went in.</summary>
+		internal static int Fill(IList<ItemSlot> slots, ItemInstance like, int n)
+		{
+			int moved = 0;
+			foreach (var s in slots.Where(s => s.ItemInstance?.ID == like.ID).Concat(slots.Where(s => s.ItemInstance == null)).ToList())
+			{
+				int put = Math.Min(n - moved, like.StackLimit - s.Quantity);
+				if (put <= 0) continue;
+				if (s.ItemInstance == null) s.SetStoredItem(like.GetCopy(put));
+				else s.ChangeQuantity(put);
+				moved += put;
+			}
+			return moved;
+		}
+
 		public void ApplyLock(Il2CppFishNet.Object.NetworkObject lockOwner, string lockReason, bool _internal = false) => IsLocked = true;
 		public void RemoveLock(bool _internal = false) => IsLocked = false;
 		public void SetPlayerFilter(SlotFilter filter, bool _internal = false) => PlayerFilter = filter;
@@ -186,18 +201,7 @@ namespace Il2CppScheduleOne.PlayerScripts
 			hotbarSlots.Sum(s => s.ItemInstance == null ? item.StackLimit : s.ItemInstance.ID == item.ID ? item.StackLimit - s.Quantity : 0) >= quantity;
 
 		/// <summary>Tops up stacks of the item first, then fills empty slots.</summary>
-		public void AddItemToInventory(ItemInstance item)
-		{
-			int left = item.Quantity;
-			foreach (var s in Holding(item.ID).Concat(hotbarSlots.Where(s => s.ItemInstance == null)).ToList())
-			{
-				int put = Math.Min(left, item.StackLimit - s.Quantity);
-				if (put <= 0) continue;
-				if (s.ItemInstance == null) s.SetStoredItem(item.GetCopy(put));
-				else s.ChangeQuantity(put);
-				left -= put;
-			}
-		}
+		public void AddItemToInventory(ItemInstance item) => ItemSlot.Fill(hotbarSlots, item, item.Quantity);
 	}
 }
 
@@ -235,16 +239,7 @@ namespace Il2CppScheduleOne.UI
 			var from = pockets.hotbarSlots.FirstOrDefault(s => s.ItemInstance?.ID == id)?.ItemInstance;
 			n = Math.Min(n, (int)pockets.GetAmountOfItem(id));
 			if (!IsOpen || from == null) return 0;
-			int moved = 0;
-			var slots = OpenedOwner.ItemSlots;
-			foreach (var s in slots.Where(s => s.ItemInstance?.ID == id).Concat(slots.Where(s => s.ItemInstance == null)).ToList())
-			{
-				int put = Math.Min(n - moved, from.StackLimit - s.Quantity);
-				if (put <= 0) continue;
-				if (s.ItemInstance == null) s.SetStoredItem(from.GetCopy(put));
-				else s.ChangeQuantity(put);
-				moved += put;
-			}
+			int moved = ItemSlot.Fill(OpenedOwner.ItemSlots, from, n);
 			pockets.RemoveAmountOfItem(id, (uint)moved);
 			return moved;
 		}
