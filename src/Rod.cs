@@ -108,8 +108,9 @@ static class Rod
         _heldFrame = Time.frameCount;
         var pro = s.Id == "fi_prorod";
         // Switching between the two rods with a line out ends the cast silently, because reach,
-        // bite times and the hook window all depend on _pro.
-        if (pro != _pro && _state != State.Idle) Stop(null);
+        // bite times and the hook window all depend on _pro. A catch already landed is kept.
+        if (pro != _pro && _state == State.Landed) FinishLanding();
+        else if (pro != _pro && _state != State.Idle) Stop(null);
         _pro  = pro;
         _cam  = cam;
         hint  = Hint(pl);

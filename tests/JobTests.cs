@@ -94,6 +94,10 @@ public class JobTests
 		Assert.True(Shows("SEA BASS") && Shows("kg, worth $60") && Shows("First one! Added to your fishing log."));
 		Run("wait 3");
 		Assert.Equal(1u, Pockets.GetAmountOfItem("fi_seabass"));
+		// Swapping to the other rod while the catch is shown still keeps it.
+		Hook("fi_seabass");
+		Run("key LeftControl P", "wait 0.1", "give fi_prorod", "hold fi_prorod");
+		Assert.Equal(2u, Pockets.GetAmountOfItem("fi_seabass"));
 	}
 
 	[Fact]
