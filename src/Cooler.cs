@@ -67,7 +67,7 @@ internal static class Cooler
     public static void OnCreated(Placed p)
     {
         // A null placement, or any placement other than the cooler, gets no box.
-        if (p?.Spec?.Id != "fi_cooler") return;
+        if (p?.Spec?.Id != FishCore.CoolerId) return;
 
         var b = new Box { P = p };
         b.Owner = new CoolerSlots();

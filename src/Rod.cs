@@ -106,7 +106,7 @@ static class Rod
     public static bool Held(ItemSpec s, Camera cam, Player pl, out string hint)
     {
         _heldFrame = Time.frameCount;
-        var pro = s.Id == "fi_prorod";
+        var pro = s.Id == FishCore.ProRodId;
         // Switching between the two rods with a line out ends the cast silently, because reach,
         // bite times and the hook window all depend on _pro. A catch already landed is kept.
         if (pro != _pro && _state == State.Landed) FinishLanding();
@@ -555,7 +555,7 @@ static class Rod
         if (_view != null) Object.Destroy(_view);
 
         // The same rod model the item has on the ground.
-        _view  = FishModels.Show(WoodKit.Catalog.Get(_pro ? "fi_prorod" : "fi_rod")?.Template);
+        _view  = FishModels.Show(WoodKit.Catalog.Get(_pro ? FishCore.ProRodId : FishCore.RodId)?.Template);
         if (_view == null) return;
         _viewPro = _pro;
 
