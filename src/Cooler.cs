@@ -245,12 +245,11 @@ internal static class Cooler
                 try
                 {
                     var subtitle = Singleton<Il2CppScheduleOne.UI.StorageMenu>.Instance.SubtitleLabel;
-                    int pocket;
                     // With pockets off, this count and value cover only what is in the cooler.
-                    float worth = Worth(_open, out pocket, pockets: false);
+                    float worth = Worth(_open, out int fish, pockets: false);
                     if (subtitle != null)
-                        subtitle.text = pocket > 0
-                            ? $"{Used(_open)} of {_open.Slots.Count} slots used. {pocket} fish worth ${worth:N0}."
+                        subtitle.text = fish > 0
+                            ? $"{Used(_open)} of {_open.Slots.Count} slots used. {fish} fish worth ${worth:N0}."
                             : $"{Used(_open)} of {_open.Slots.Count} slots used";
                 }
                 catch { }

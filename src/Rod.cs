@@ -887,9 +887,9 @@ static class Rod
     static void DrawLog()
     {
         // One column per water, so the panel is as tall as the longer list.
-        int shown = 0, coast = 0;
-        foreach (var f in Catch.Fish) { if (f.Where == Waters.Bay) shown++; else coast++; }
-        var rows = Mathf.Max(shown, coast);
+        int bay = 0, docks = 0;
+        foreach (var f in Catch.Fish) { if (f.Where == Waters.Bay) bay++; else docks++; }
+        var rows = Mathf.Max(bay, docks);
 
         // The log panel height is an 86 header, 26 per row of the longer column, and a 50 footer.
         float h = 86 + rows * 26 + 50;
