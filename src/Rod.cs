@@ -257,7 +257,7 @@ static class Rod
         _stateAt    = Time.unscaledTime;
 
         var d = Vector2.Distance(new Vector2(t.Point.x, t.Point.z), new Vector2(_feet.x, _feet.z));
-        _flyTime = 0.79999995f + d * 0.025f;
+        _flyTime = 0.8f + d * 0.025f;
         // Uses the camera when the rod model has no "Tip" transform.
         _flyFrom = _tip != null ? _tip.position : _cam.transform.position;
 
