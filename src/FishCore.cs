@@ -106,10 +106,8 @@ public sealed class FishCore : MelonMod
 				BuildModel = FishModels.Cooler,
 				Description = "Keeps your catch on ice. 16 slots. Press E to open it and R to sell every fish in it and in your pockets.",
 			});
-			foreach (var f in Catch.Fish)
+			foreach (var fish in Catch.Fish)
 			{
-				// Each BuildModel closure holds its own species.
-				var fish = f;
 				WoodKit.Catalog.Add(new WoodKit.ItemSpec
 				{
 					Id = fish.Id,
