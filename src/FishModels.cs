@@ -102,17 +102,17 @@ internal static class FishModels
 	public static GameObject Of(Species s)
 	{
 		// Non-fish catches use their own file unpainted and at the file's own size.
-		if (!s.IsFish) return FishModels.Load("fi_" + s.Id, s.Model);
-		var root = FishModels.Load("fi_" + s.Id, "FI_Fish.glb");
-		FishModels.Paint(root, "Body", FortifyApi.Mat("fi_" + s.Id + "_body", s.Body, 0.15f, 0.65f));
-		FishModels.Paint(root, "Belly", FortifyApi.Mat("fi_" + s.Id + "_belly", s.Belly, 0.10f, 0.6f));
-		FishModels.Paint(root, "Tail", FortifyApi.Mat("fi_" + s.Id + "_fin", s.Fin, 0f, 0.4f));
-		FishModels.Paint(root, "Dorsal", FortifyApi.Mat("fi_" + s.Id + "_fin", s.Fin, 0f, 0.4f));
-		FishModels.Paint(root, "Anal", FortifyApi.Mat("fi_" + s.Id + "_fin", s.Fin, 0f, 0.4f));
-		FishModels.Paint(root, "Pectoral", FortifyApi.Mat("fi_" + s.Id + "_fin", s.Fin, 0f, 0.4f));
+		if (!s.IsFish) return Load("fi_" + s.Id, s.Model);
+		var root = Load("fi_" + s.Id, "FI_Fish.glb");
+		Paint(root, "Body", FortifyApi.Mat("fi_" + s.Id + "_body", s.Body, 0.15f, 0.65f));
+		Paint(root, "Belly", FortifyApi.Mat("fi_" + s.Id + "_belly", s.Belly, 0.10f, 0.6f));
+		Paint(root, "Tail", FortifyApi.Mat("fi_" + s.Id + "_fin", s.Fin, 0f, 0.4f));
+		Paint(root, "Dorsal", FortifyApi.Mat("fi_" + s.Id + "_fin", s.Fin, 0f, 0.4f));
+		Paint(root, "Anal", FortifyApi.Mat("fi_" + s.Id + "_fin", s.Fin, 0f, 0.4f));
+		Paint(root, "Pectoral", FortifyApi.Mat("fi_" + s.Id + "_fin", s.Fin, 0f, 0.4f));
 		// Species without a stripe colour hide the stripe parts instead of leaving them in the
 		// model's colours.
-		if (s.Stripe != null) FishModels.Paint(root, "Stripe", FortifyApi.Mat("fi_" + s.Id + "_stripe", s.Stripe.Value, 0.1f, 0.6f));
+		if (s.Stripe != null) Paint(root, "Stripe", FortifyApi.Mat("fi_" + s.Id + "_stripe", s.Stripe.Value, 0.1f, 0.6f));
 		else foreach (var r in root.GetComponentsInChildren<Renderer>(true))
 				if (r.gameObject.name.StartsWith("Stripe")) r.enabled = false;
 		var m = root.transform.Find("Model");
