@@ -289,9 +289,9 @@ static class Rod
         if (spooked) wait += 3f;
 
         _biteAt    = now + wait;
-        // The first nibble comes between 1.5 s and 1.5 s before the bite. The 1.6 floor keeps the
-        // range valid when the wait is short. Resetting _nibbleUntil means a click before the
-        // first nibble just reels in.
+        // The first nibble comes between 1.5 s from now and 1.5 s before the bite. The 1.6 floor
+        // keeps the range valid when the wait is short. Resetting _nibbleUntil means a click before
+        // the first nibble just reels in.
         _nibbleAt  = now + UnityEngine.Random.Range(1.5f, Mathf.Max(1.6f, wait - 1.5f));
         _nibbleUntil = 0f;
     }
