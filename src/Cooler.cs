@@ -28,7 +28,7 @@ internal static class Cooler
     /// </summary>
     internal sealed class Box
     {
-        public Placed P = null!;
+        public Placed Placed = null!;
         // The object we hand the game, and the same object seen as the slot-owner interface.
         public CoolerSlots Owner = null!;
         /// <summary>
@@ -57,7 +57,7 @@ internal static class Cooler
     static Box? Of(Placed p)
     {
         foreach (var b in Boxes)
-            if (b.P == p) return b;
+            if (b.Placed == p) return b;
         return null;
     }
 
@@ -69,7 +69,7 @@ internal static class Cooler
         // A null placement, or any placement other than the cooler, gets no box.
         if (p?.Spec?.Id != FishCore.CoolerId) return;
 
-        var b = new Box { P = p };
+        var b = new Box { Placed = p };
         b.Owner = new CoolerSlots();
         var iface = new IItemSlotOwner(b.Owner.Pointer);
         b.Iface = iface;
@@ -146,8 +146,8 @@ internal static class Cooler
         {
             // The text is rewritten whole from the slots on every change. A failure is logged and
             // play goes on.
-            b.P.Text = new ItemSet(b.Slots).GetJSON();
-            WoodKit.Placement.UpdateRecord(b.P);
+            b.Placed.Text = new ItemSet(b.Slots).GetJSON();
+            WoodKit.Placement.UpdateRecord(b.Placed);
         }
         catch (Exception e) { Kit.Log?.Warning("Couldn't write a cooler's contents: " + e.Message); }
     }
@@ -236,7 +236,7 @@ internal static class Cooler
             }
             catch { }
 
-            if (!menu || _open.P.Go == null) Close(); // closed by [E]/Esc, or picked up mid-open
+            if (!menu || _open.Placed.Go == null) Close(); // closed by [E]/Esc, or picked up mid-open
             else if (Time.unscaledTime > _nextLabel)
             {
                 // The refresh runs at most four times a second. It uses unscaled time, so it keeps
@@ -364,9 +364,9 @@ internal static class Cooler
     {
         foreach (var b in Boxes)
         {
-            if (b.P.Go == null) continue;
+            if (b.Placed.Go == null) continue;
             // Coolers are tried in creation order, and the first with room takes the catch.
-            if ((b.P.Go.transform.position - at).sqrMagnitude > 144f) continue; // twelve metres, squared
+            if ((b.Placed.Go.transform.position - at).sqrMagnitude > 144f) continue; // twelve metres, squared
 
             // Top a stack up first: filling a fresh slot instead would strand a loose fish at
             // ones until the player went and merged the slots by hand.
