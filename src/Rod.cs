@@ -73,8 +73,8 @@ static class Rod
     /// </summary>
     public static bool Busy => _state == State.Reeling || _state == State.Bite;
 
-    static float _s;     // scale
-    static float _ox, _oy;
+    static float _scale;
+    static float _left, _top;
 
     // The pro rod casts further.
     static float Reach => _pro ? 32f : 22f;
@@ -779,12 +779,12 @@ static class Rod
     // ------------------------------------------------------------------ drawing
 
     static Rect R(float x, float y, float w, float h)
-        => new Rect(_ox + x * _s, _oy + y * _s, w * _s, h * _s);
+        => new Rect(_left + x * _scale, _top + y * _scale, w * _scale, h * _scale);
 
     /// <summary>
     /// Fonts never go below 9 px, however small the scale.
     /// </summary>
-    static int F(int size) => Mathf.Max(9, Mathf.RoundToInt(size * _s));
+    static int F(int size) => Mathf.Max(9, Mathf.RoundToInt(size * _scale));
 
     static void Label(float x, float y, float w, float h, string t, int size, Color c,
                       TextAnchor a = TextAnchor.MiddleLeft, bool bold = true)
@@ -795,14 +795,14 @@ static class Rod
         var now = Time.unscaledTime;
         // UI scale is relative to 1920×1080, times 1.1, clamped to 0.6–2. A 2560×1440 screen gives
         // 1.33 × 1.1 ≈ 1.47.
-        _s = Mathf.Clamp(Mathf.Min(Screen.height / 1080f, Screen.width / 1920f) * 1.1f, 0.6f, 2f);
+        _scale = Mathf.Clamp(Mathf.Min(Screen.height / 1080f, Screen.width / 1920f) * 1.1f, 0.6f, 2f);
         // Accepts a Held call up to two frames back, one more than Update allows.
         bool held = _heldFrame >= Time.frameCount - 2;
 
         if (held && _state == State.Bite)
         {
             // If you don't react, it goes, so the prompt has to be obvious.
-            _ox = (Screen.width - 420 * _s) / 2f; _oy = Screen.height * 0.3f;
+            _left = (Screen.width - 420 * _scale) / 2f; _top = Screen.height * 0.3f;
             var flash = new Color(0.6f, 0.12f, 0.08f, Mathf.Repeat(now * 6f, 1f) < 0.6f ? 0.92f : 0.75f);
             Ui.Fill(R(0, 0, 420, 70), flash);
             Label(0, 0, 420, 70, "BITE!  CLICK!", 34, Color.white, TextAnchor.MiddleCenter);
@@ -816,7 +816,7 @@ static class Rod
         // Cast / catch headline
         if (_title != null && now < _titleUntil)
         {
-            _ox = (Screen.width - 640 * _s) / 2f; _oy = Screen.height * 0.12f;
+            _left = (Screen.width - 640 * _scale) / 2f; _top = Screen.height * 0.12f;
             Ui.Fill(R(0, 0, 640, _note != null ? 120 : 92), new Color(0, 0, 0, 0.6f));
             Label(0, 6, 640, 44, _title.ToUpperInvariant(), 32, _titleCol, TextAnchor.MiddleCenter);
             Label(0, 50, 640, 30, _sub, 18, Color.white, TextAnchor.MiddleCenter, false);
@@ -827,7 +827,7 @@ static class Rod
         if (_say != null && now < _sayUntil)
         {
             float sw = Screen.width, sh = Screen.height;
-            // The message box is in raw pixels and isn't scaled by _s.
+            // The message box is in raw pixels and isn't scaled by _scale.
             var box = new Rect(sw * 0.5f - 420, sh * 0.735f, 840, 34);
             Ui.Fill(box, new Color(0, 0, 0, 0.6f));
             Ui.Text(box, _say, 17, _sayCol, TextAnchor.MiddleCenter, true);
@@ -846,9 +846,9 @@ static class Rod
 
     static void DrawFight(float now)
     {
-        _ox = (Screen.width - 640 * _s) / 2f; _oy = Screen.height - 300 * _s;
+        _left = (Screen.width - 640 * _scale) / 2f; _top = Screen.height - 300 * _scale;
         Ui.Fill(R(0, 0, 640, 170), Bg);
-        Ui.Frame(R(0, 0, 640, 170), Teal, Mathf.Max(1, 2f * _s));
+        Ui.Frame(R(0, 0, 640, 170), Teal, Mathf.Max(1, 2f * _scale));
 
         Label(20, 8, 300, 34, "FISH ON!", 24, Color.white);
         Label(300, 8, 320, 34, Feel(_fish.Fight), 16, Sub, TextAnchor.MiddleRight);
@@ -893,9 +893,9 @@ static class Rod
 
         // The log panel height is an 86 header, 26 per row of the longer column, and a 50 footer.
         float h = 86 + rows * 26 + 50;
-        _ox = (Screen.width - 720 * _s) / 2f; _oy = (Screen.height - h * _s) * 0.45f;
+        _left = (Screen.width - 720 * _scale) / 2f; _top = (Screen.height - h * _scale) * 0.45f;
         Ui.Fill(R(0, 0, 720, h), Bg);
-        Ui.Frame(R(0, 0, 720, h), Teal, Mathf.Max(1, 2f * _s));
+        Ui.Frame(R(0, 0, 720, h), Teal, Mathf.Max(1, 2f * _scale));
 
         Label(22, 10, 400, 36, "FISHING LOG", 26, Color.white);
         Label(340, 10, 358, 36, $"{Records.SpeciesCaught} of {Records.SpeciesTotal} kinds    {Records.FishCaught} fish caught", 15, Sub, TextAnchor.MiddleRight);
