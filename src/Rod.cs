@@ -730,10 +730,10 @@ static class Rod
                 // Perpendicular to the pull on the ground plane; the sign of _side picks left or
                 // right.
                 var side = new Vector3(o.z, 0, -o.x);
-                var pos2 = _feet + o * _dist + side * _side;
-                end = new Vector3(pos2.x + Mathf.Sin(now * 17f) * (_running ? 0.05f : 0.02f),
+                var fishAt = _feet + o * _dist + side * _side;
+                end = new Vector3(fishAt.x + Mathf.Sin(now * 17f) * (_running ? 0.05f : 0.02f),
                                   surf - 0.05f + Mathf.Sin(now * 11f) * (_running ? 0.05f : 0.02f),
-                                  pos2.z + Mathf.Cos(now * 13f) * (_running ? 0.05f : 0.02f));
+                                  fishAt.z + Mathf.Cos(now * 13f) * (_running ? 0.05f : 0.02f));
                 // The line sags less the tighter it is pulled.
                 sag = (1f - _tension) * 0.05f;
                 break;
